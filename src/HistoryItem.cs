@@ -1,0 +1,34 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Media.Animation;
+
+namespace Draw2Me
+{
+    /// <summary>
+    /// Kept as a List in the "History" application setting; the parameterless constructor and
+    /// public setters allow settings serialization.
+    /// </summary>
+    public class HistoryItem
+    {
+        public HistoryItem() { }
+        public HistoryItem(string titl, string desc, string img, int num) 
+        {
+            this.Title = titl;
+            this.Description = desc;
+            this.Image = img;
+            this.HistoryNum = num;
+        }
+        public string Title { get; set;}
+        public string Description { get; set; }
+        /// <summary>
+        /// A relative URI to the preview image; MainPage loads it with UriKind.Relative.
+        /// </summary>
+        public string Image { get; set; }
+        /// <summary>
+        /// Also used as the draw name when the entry is opened.
+        /// </summary>
+        public int HistoryNum { get; set; }
+
+    }
+}
