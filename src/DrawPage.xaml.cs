@@ -394,6 +394,7 @@ namespace Draw2Me
                 {
                     ListSimpleRecordedTouchPoints.RemoveAt(0);
                     simpleTPList.RemoveAt(0);
+                    simpleTPList.ForEach(item => item.HistoryNum--);
                 }
                 ListSimpleRecordedTouchPoints.Add(srtp);
                 simpleTPList.Add(new HistoryItem(DateTime.Now.ToLongDateString(), DateTime.Now.ToLongTimeString(),
@@ -956,6 +957,13 @@ namespace Draw2Me
                 canDraw = false;
                 skinPicker.Visibility = Visibility.Visible;
             }
+        }
+
+        private void SkinTapped(object sender, GestureEventArgs e)
+        {
+            backImage.Source = ((Image)sender).Source;
+            skinPicker.Visibility = Visibility.Collapsed;
+            canDraw = true;
         }
     }
 }

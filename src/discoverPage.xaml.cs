@@ -11,7 +11,6 @@ using System.IO.IsolatedStorage;
 using System.Windows.Navigation;
 using System.IO;
 using Microsoft.Phone.Tasks;
-using Microsoft.Phone.BackgroundAudio;
 using Microsoft.Samples.WindowsPhoneCloud.StorageClient;
 using System.Windows.Threading;
 using Microsoft.Samples.WindowsPhoneCloud.StorageClient.Credentials;
