@@ -105,7 +105,7 @@ public class JobTests : PhoneTest
     }
 
     [Fact]
-    public void RecordCountsDownRecordsAndSavesToTheHistory()
+    public void RecordCountsDownRecordsUntilBackAndSavesToTheHistory()
     {
         string output = Run("""
             tap btnRecordDraw
@@ -117,7 +117,7 @@ public class JobTests : PhoneTest
             wait 1100
             touch up 1 30 30
             show txtTimeLeft.Text
-            tap ApplicationBar.Buttons[0]
+            back
             wait 300
             show simpleRecordedTouchPoint.MilliSecList[1]
             show ListSimpleRecordedTouchPoints.Count
@@ -134,10 +134,7 @@ public class JobTests : PhoneTest
     [Fact]
     public void PreviewReplaysTheRecordingInTimeAndBackStopsIt()
     {
-        string output = Run("""
-            tap btnRecordDraw
-            tap ApplicationBar.Buttons[0]
-            wait 3300
+        string output = Run(StartRecording + """
             touch down 1 10 10
             touch up 1 30 30
             wait 2000

@@ -39,10 +39,14 @@ public class Storage : IDisposable
 [Collection("Phone")]
 public abstract class PhoneTest
 {
-    protected const string Record = """
+    protected const string StartRecording = """
         tap btnRecordDraw
         tap ApplicationBar.Buttons[0]
         wait 3300
+
+        """;
+
+    protected const string Record = StartRecording + """
         touch down 1 10 10
         wait 200
         touch move 1 20 20

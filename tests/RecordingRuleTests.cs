@@ -36,6 +36,23 @@ public class RecordingRuleTests : PhoneTest
     }
 
     [Fact]
+    public void ATrialRecordingStopsAtFifteenSecondsAndMayThenBeSaved()
+    {
+        string output = Run(StartRecording + """
+            touch down 1 10 10
+            touch up 1 30 30
+            wait 14000
+            show gamemode
+            wait 1500
+            show gamemode
+            show ApplicationBar.Buttons[3].IsEnabled
+            show ListSimpleRecordedTouchPoints.Count
+            """);
+        Assert.Contains("gamemode = started\ngamemode = idle\nApplicationBar.Buttons[3].IsEnabled = True", output);
+        Assert.Contains("ListSimpleRecordedTouchPoints.Count = 1", output);
+    }
+
+    [Fact]
     public void TheHistoryKeepsTheEightNewestNumberedInOrder()
     {
         var settings = IsolatedStorageSettings.ApplicationSettings;

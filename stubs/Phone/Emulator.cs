@@ -98,14 +98,14 @@ namespace Phone
                 case "cancel":
                     Do(() =>
                     {
-                        MessagePrompt prompt = Prompt;
-                        if (prompt == null)
+                        if (Prompt == null)
                         {
                             Print("error: no prompt is open");
-                            return;
                         }
-                        Prompt = null;
-                        prompt.Answer(words[0] == "ok" ? rest : null);
+                        else
+                        {
+                            Answer(words[0] == "ok" ? rest : null);
+                        }
                     });
                     break;
                 case "wait":
@@ -190,9 +190,7 @@ namespace Phone
         {
             if (Prompt != null)
             {
-                MessagePrompt prompt = Prompt;
-                Prompt = null;
-                prompt.Answer(null);
+                Answer(null);
                 return;
             }
             var e = new CancelEventArgs();
@@ -209,6 +207,13 @@ namespace Phone
             {
                 Close();
             }
+        }
+
+        static void Answer(string text)
+        {
+            MessagePrompt prompt = Prompt;
+            Prompt = null;
+            prompt.Answer(text);
         }
 
         static void Close()
