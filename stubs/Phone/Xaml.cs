@@ -17,7 +17,6 @@ namespace Phone
     static class Xaml
     {
         static readonly XNamespace X = "http://schemas.microsoft.com/winfx/2006/xaml";
-        static readonly string[] Presentation = { "System.Windows.Controls", "System.Windows", "System.Windows.Media", "System.Windows.Media.Animation", "System.Windows.Media.Imaging" };
 
         // A resource of the assembly by its path, matched case-insensitively as on the phone.
         internal static XElement Read(Assembly assembly, string path)
@@ -96,10 +95,9 @@ namespace Phone
 
         static object Create(XElement element, object root, Dictionary<string, object> scope)
         {
-            string ns = element.Name.NamespaceName;
-            string[] candidates = ns.StartsWith("clr-namespace:") ? new[] { ns.Substring(14).Split(';')[0] } : Presentation;
-            Type type = candidates.SelectMany(c => new[] { root.GetType().Assembly, typeof(Xaml).Assembly }.Select(a => a.GetType(c + "." + element.Name.LocalName)))
-                .FirstOrDefault(t => t != null);
+            Assembly[] assemblies = { root.GetType().Assembly, typeof(Xaml).Assembly };
+            Type type = XamlNamespaces.Of(element.Name.NamespaceName)
+                .SelectMany(ns => assemblies.Select(a => a.GetType(ns + "." + element.Name.LocalName))).FirstOrDefault(t => t != null);
             if (type == null)
             {
                 throw new InvalidOperationException("No type for the XAML element " + element.Name);

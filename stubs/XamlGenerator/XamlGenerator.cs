@@ -14,9 +14,6 @@ namespace XamlGenerator
     {
         static readonly XNamespace X = "http://schemas.microsoft.com/winfx/2006/xaml";
 
-        // The namespaces that the default XAML namespace stands for, as the phone's XAML reader maps them.
-        static readonly string[] Presentation = { "System.Windows.Controls", "System.Windows", "System.Windows.Media", "System.Windows.Media.Animation", "System.Windows.Media.Imaging" };
-
         public void Initialize(IncrementalGeneratorInitializationContext context)
         {
             var xamls = context.AdditionalTextsProvider.Where(f => f.Path.EndsWith(".xaml")).Combine(context.CompilationProvider);
@@ -54,9 +51,7 @@ namespace XamlGenerator
 
         static string TypeOf(XName element, Compilation compilation)
         {
-            string ns = element.NamespaceName;
-            string[] candidates = ns.StartsWith("clr-namespace:") ? new[] { ns.Substring(14).Split(';')[0] } : Presentation;
-            foreach (string candidate in candidates)
+            foreach (string candidate in XamlNamespaces.Of(element.NamespaceName))
             {
                 if (compilation.GetTypeByMetadataName(candidate + "." + element.LocalName) != null)
                 {
