@@ -12,6 +12,7 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using System.Windows.Navigation;
 using System.Windows.Threading;
 using Coding4Fun.Phone.Controls;
 using Microsoft.Phone.Controls;
@@ -192,6 +193,12 @@ namespace Draw2Me
             }
         }
 
+        protected override void OnNavigatedFrom(NavigationEventArgs e)
+        {
+            Touch.FrameReported -= TouchFrameReported;
+            CompositionTarget.Rendering -= CompositionTargetRendering;
+        }
+
         private void BtnOkClick(object sender, RoutedEventArgs e)
         {
             ColorPickerMoveOut();
@@ -200,8 +207,10 @@ namespace Draw2Me
         private void ColorPickerMoveOut()
         {
             ColorPickerOut.Begin();
-            ColorPickerOut.Completed += (d, e) =>
+            EventHandler completed = null;
+            completed = (d, e) =>
                                             {
+                                                ColorPickerOut.Completed -= completed;
                                                 if (gamemode == "preview")
                                                 {
                                                     return;
@@ -216,6 +225,7 @@ namespace Draw2Me
                                                 }
                                                 stopWatch.Start();
                                             };
+            ColorPickerOut.Completed += completed;
         }
 
         #endregion
@@ -640,7 +650,7 @@ namespace Draw2Me
                                                                   while ((sLine = reader.ReadLine()) != null)
                                                                   {
                                                                       output = output + "\n" + sLine;
-                                                                      if (output.Contains(e.Result.Replace(" ", string.Empty)))
+                                                                      if (sLine == e.Result.Replace(" ", string.Empty))
                                                                       {
                                                                           var prompt3 = new InputPrompt();
                                                                           prompt3.Completed += InputNameCompleted;
@@ -733,6 +743,8 @@ namespace Draw2Me
             }
             catch (Exception)
             {
+                MessageBox.Show("No internet connection is available. Try again later.");
+                canDraw = true;
             }
         }
 
@@ -843,6 +855,7 @@ namespace Draw2Me
                 canDraw = false;
                 frameNum = 0;
                 var settings = new SharpSerializerBinarySettings(BinarySerializationMode.SizeOptimized);
+                settings.AdvancedSettings.TypeNameConverter = new DrawTypeNameConverter();
                 var serializer = new SharpSerializer(settings);
                 txtLeftDescription.Text = "Playing..";
                 isPreviewFinished = true;

@@ -44,10 +44,18 @@ namespace Draw2Me
         }
 
         /// <summary>
-        /// Upload results are ignored, so a failed upload is never reported to the user.
+        /// Called off the UI thread; a failed upload is reported on the draw page, which it leaves drawable.
         /// </summary>
         static void BlobResponse(CloudOperationResponse<bool> obj)
         {
+            if (!obj.Response)
+            {
+                PDrawPage.Dispatcher.BeginInvoke(() =>
+                {
+                    MessageBox.Show("No internet connection is available. Try again later.");
+                    PDrawPage.canDraw = true;
+                });
+            }
         }
         #endregion
 

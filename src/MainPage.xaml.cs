@@ -157,9 +157,8 @@ namespace Draw2Me
             {
                 foreach (ICloudBlob item in obj.Response)
                 {
-                    // This is a substring match, so the first blob whose name contains the entered
-                    // text counts as found; an empty entry matches any blob.
-                    if (item.Name.Contains(Helper.RetrieveFileValue))
+                    // Found only when a blob has the entered name, as the draw page downloads it.
+                    if (item.Name == Helper.RetrieveFileValue + ".bin")
                     {
                         RetrieveSuccess();
                         return;

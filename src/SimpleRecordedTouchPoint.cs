@@ -1,7 +1,11 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
+using Polenter.Serialization.Advanced;
+using Polenter.Serialization.Advanced.Serializing;
 
 namespace Draw2Me
 {
@@ -61,6 +65,36 @@ namespace Draw2Me
             {
                 MilliSecList[i] = 0;
             }
+        }
+    }
+
+    /// <summary>
+    /// Finds only the types that a drawing is made of, so that reading a drawing from elsewhere creates nothing else.
+    /// </summary>
+    public class DrawTypeNameConverter : ITypeNameConverter
+    {
+        private static readonly Type[] DrawTypes =
+        {
+            typeof(SimpleRecordedTouchPoint), typeof(List<List<SimpleTouchPoint>>), typeof(List<SimpleTouchPoint>),
+            typeof(SimpleTouchPoint), typeof(List<double>), typeof(Point), typeof(TouchAction), typeof(Color),
+            typeof(double), typeof(int), typeof(byte), typeof(string)
+        };
+
+        private readonly TypeNameConverter converter = new TypeNameConverter();
+
+        public string ConvertToTypeName(Type type)
+        {
+            return converter.ConvertToTypeName(type);
+        }
+
+        public Type ConvertToType(string typeName)
+        {
+            Type type = converter.ConvertToType(typeName);
+            if (Array.IndexOf(DrawTypes, type) < 0)
+            {
+                throw new InvalidDataException("Not a drawing: " + typeName);
+            }
+            return type;
         }
     }
 }

@@ -197,6 +197,19 @@ public class JobTests : PhoneTest
         Assert.Contains("Children[0].Title = my cat", output);
         Assert.True(File.Exists(Path.Combine(storage.Data, "d2m", "sketcher-mycat.bin")));
         Assert.Contains("sketcher", File.ReadAllText(Path.Combine(storage.Data, "d2mfeature", "name.txt")));
+
+        string d2m = Path.Combine(storage.Data, "d2m");
+        Directory.Move(d2m, d2m + "-away");
+        try
+        {
+            output = Run(Record + "tap ApplicationBar.Buttons[3]\nok my dog\nwait 500\nok\nshow canDraw");
+        }
+        finally
+        {
+            Directory.Move(d2m + "-away", d2m);
+        }
+        Assert.Contains("MessageBox: No internet connection is available. Try again later.\n", output);
+        Assert.Contains("canDraw = True", output);
     }
 
     [Fact]
@@ -204,7 +217,7 @@ public class JobTests : PhoneTest
     {
         string output = Run("""
             tap btnRetrieve
-            ok nosuchdraw
+            ok sunrise
             wait 1500
             ok
             tap btnRetrieve

@@ -19,7 +19,9 @@ namespace Microsoft.Phone.Controls
         public ApplicationBar ApplicationBar { get; set; }
         public NavigationService NavigationService { get; } = new NavigationService();
         protected virtual void OnBackKeyPress(CancelEventArgs e) { }
+        protected virtual void OnNavigatedFrom(NavigationEventArgs e) { }
         internal void BackKey(CancelEventArgs e) { OnBackKeyPress(e); }
+        internal void NavigatedFrom(Uri uri) { OnNavigatedFrom(new NavigationEventArgs { Uri = uri }); }
     }
 
     // Keeps the back stack; each navigation happens on a later turn of the UI thread, as on the phone.
@@ -62,6 +64,7 @@ namespace Microsoft.Phone.Controls
 
         void Show(PhoneApplicationPage page)
         {
+            Content?.NavigatedFrom(page.Uri);
             Content = page;
             Emulator.Print("navigated " + page.Uri);
             Navigated?.Invoke(this, new NavigationEventArgs { Content = page, Uri = page.Uri });
