@@ -146,9 +146,9 @@ namespace Draw2Me
                 if (Helper.RetrieveFileValue.Length == 1)
                 {
                     canDraw = false;
-                    var button1 = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
-                    button1.IconUri = new Uri("/icons/appbar.stop.rest.png", UriKind.Relative);
-                    button1.Text = "Stop";
+                    var recordButton = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
+                    recordButton.IconUri = new Uri("/icons/appbar.stop.rest.png", UriKind.Relative);
+                    recordButton.Text = "Stop";
                     frameNum = 0;
                     recordingBar.Visibility = Visibility.Visible;
                     txtLeftDescription.Text = "Loading the draw..";
@@ -160,9 +160,9 @@ namespace Draw2Me
                 else
                 {
                     canDraw = false;
-                    var button1 = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
-                    button1.IconUri = new Uri("/icons/appbar.stop.rest.png", UriKind.Relative);
-                    button1.Text = "Stop";
+                    var recordButton = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
+                    recordButton.IconUri = new Uri("/icons/appbar.stop.rest.png", UriKind.Relative);
+                    recordButton.Text = "Stop";
                     frameNum = 0;
                     recordingBar.Visibility = Visibility.Visible;
                     txtLeftDescription.Text = "Downloading the draw..";
@@ -333,17 +333,17 @@ namespace Draw2Me
                 recordingBar.Visibility = Visibility.Collapsed;
                 if (!Helper.IsTrial())
                 {
-                    var button5 = (ApplicationBarIconButton)ApplicationBar.Buttons[3];
-                    button5.IsEnabled = true;
+                    var saveButton = (ApplicationBarIconButton)ApplicationBar.Buttons[3];
+                    saveButton.IsEnabled = true;
                 }
 
-                var mItem2 = (ApplicationBarMenuItem)ApplicationBar.MenuItems[1];
-                mItem2.IsEnabled = true;
-                var mItem1 = (ApplicationBarMenuItem)ApplicationBar.MenuItems[0];
-                mItem1.IsEnabled = true;
-                var button4 = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
-                button4.IconUri = new Uri("/icons/appbar.feature.video.rest.png", UriKind.Relative);
-                button4.Text = "Record";
+                var previewItem = (ApplicationBarMenuItem)ApplicationBar.MenuItems[1];
+                previewItem.IsEnabled = true;
+                var backgroundItem = (ApplicationBarMenuItem)ApplicationBar.MenuItems[0];
+                backgroundItem.IsEnabled = true;
+                var recordButton = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
+                recordButton.IconUri = new Uri("/icons/appbar.feature.video.rest.png", UriKind.Relative);
+                recordButton.Text = "Record";
                 gamemode = "idle";
                 SaveDrawToHistory(simpleRecordedTouchPoint);
                 e.Cancel = true;
@@ -354,11 +354,11 @@ namespace Draw2Me
                 recordingBar.Visibility = Visibility.Collapsed;
                 gamemode = "idle";
                 canDraw = true;
-                var button4 = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
-                button4.IconUri = new Uri("/icons/appbar.feature.video.rest.png", UriKind.Relative);
+                var recordButton = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
+                recordButton.IconUri = new Uri("/icons/appbar.feature.video.rest.png", UriKind.Relative);
                 stopWatch.Reset();
                 stopWatch.Stop();
-                button4.Text = "record";
+                recordButton.Text = "record";
                 isPreviewFinished = true;
                 ApplicationBar.IsVisible = true;
                 e.Cancel = true;
@@ -383,8 +383,8 @@ namespace Draw2Me
                 inkPresenter.Strokes.Clear();
                 return;
             }
-            var button = (ApplicationBarIconButton)ApplicationBar.Buttons[3];
-            button.IsEnabled = false;
+            var saveButton = (ApplicationBarIconButton)ApplicationBar.Buttons[3];
+            saveButton.IsEnabled = false;
             simpleRecordedTouchPoint.Clear();
             inkPresenter.Strokes.Clear();
         }
@@ -438,12 +438,12 @@ namespace Draw2Me
                     }
                     gamemode = "starting3";
                     simpleRecordedTouchPoint.backgroundImage = ((BitmapImage)backImage.Source).UriSource.ToString();
-                    var button1 = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
-                    button1.IconUri = new Uri("/icons/appbar.stop.rest.png", UriKind.Relative);
-                    button1.Text = "Stop";
+                    var recordButton = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
+                    recordButton.IconUri = new Uri("/icons/appbar.stop.rest.png", UriKind.Relative);
+                    recordButton.Text = "Stop";
                     recordingBar.Visibility = Visibility.Visible;
-                    var mItem1 = (ApplicationBarMenuItem)ApplicationBar.MenuItems[0];
-                    mItem1.IsEnabled = false;
+                    var backgroundItem = (ApplicationBarMenuItem)ApplicationBar.MenuItems[0];
+                    backgroundItem.IsEnabled = false;
                     txtTimeLeft.Text = "";
                     txtLeftDescription.Text = "Recording will be start in 3 seconds...";
                     tempTime = new DispatcherTimer {Interval = new TimeSpan(0, 0, 0, 1)};
@@ -458,16 +458,16 @@ namespace Draw2Me
                     recordingBar.Visibility = Visibility.Collapsed;
                     if (!Helper.IsTrial())
                     {
-                        var button5 = (ApplicationBarIconButton)ApplicationBar.Buttons[3];
-                        button5.IsEnabled = true;
+                        var saveButton = (ApplicationBarIconButton)ApplicationBar.Buttons[3];
+                        saveButton.IsEnabled = true;
                     }
-                    var mItem2 = (ApplicationBarMenuItem)ApplicationBar.MenuItems[1];
-                    mItem2.IsEnabled = true;
-                    mItem1 = (ApplicationBarMenuItem)ApplicationBar.MenuItems[0];
-                    mItem1.IsEnabled = true;
-                    var button4 = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
-                    button4.IconUri = new Uri("/icons/appbar.feature.video.rest.png", UriKind.Relative);
-                    button4.Text = "Record";
+                    var previewItem = (ApplicationBarMenuItem)ApplicationBar.MenuItems[1];
+                    previewItem.IsEnabled = true;
+                    backgroundItem = (ApplicationBarMenuItem)ApplicationBar.MenuItems[0];
+                    backgroundItem.IsEnabled = true;
+                    recordButton = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
+                    recordButton.IconUri = new Uri("/icons/appbar.feature.video.rest.png", UriKind.Relative);
+                    recordButton.Text = "Record";
                     gamemode = "idle";
                     SaveDrawToHistory(simpleRecordedTouchPoint);
                     break;
@@ -509,15 +509,15 @@ namespace Draw2Me
                     stopWatch.Reset();
                     justFinishRecording = true;
                     recordingBar.Visibility = Visibility.Collapsed;
-                    var button5 = (ApplicationBarIconButton)ApplicationBar.Buttons[3];
-                    button5.IsEnabled = true;
-                    var mItem2 = (ApplicationBarMenuItem)ApplicationBar.MenuItems[1];
-                    mItem2.IsEnabled = true;
-                    var mItem1 = (ApplicationBarMenuItem)ApplicationBar.MenuItems[0];
-                    mItem1.IsEnabled = true;
-                    var button4 = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
-                    button4.IconUri = new Uri("/icons/appbar.feature.video.rest.png", UriKind.Relative);
-                    button4.Text = "Record";
+                    var saveButton = (ApplicationBarIconButton)ApplicationBar.Buttons[3];
+                    saveButton.IsEnabled = true;
+                    var previewItem = (ApplicationBarMenuItem)ApplicationBar.MenuItems[1];
+                    previewItem.IsEnabled = true;
+                    var backgroundItem = (ApplicationBarMenuItem)ApplicationBar.MenuItems[0];
+                    backgroundItem.IsEnabled = true;
+                    var recordButton = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
+                    recordButton.IconUri = new Uri("/icons/appbar.feature.video.rest.png", UriKind.Relative);
+                    recordButton.Text = "Record";
                     gamemode = "idle";
                     SaveDrawToHistory(simpleRecordedTouchPoint);
                 }
@@ -529,11 +529,11 @@ namespace Draw2Me
                     recordingBar.Visibility = Visibility.Collapsed;
                     gamemode = "idle";
                     canDraw = true;
-                    var button4 = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
-                    button4.IconUri = new Uri("/icons/appbar.feature.video.rest.png", UriKind.Relative);
+                    var recordButton = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
+                    recordButton.IconUri = new Uri("/icons/appbar.feature.video.rest.png", UriKind.Relative);
                     stopWatch.Reset();
                     stopWatch.Stop();
-                    button4.Text = "record";
+                    recordButton.Text = "record";
                     isPreviewFinished = true;
                     ApplicationBar.IsVisible = true;
                 }
@@ -652,13 +652,13 @@ namespace Draw2Me
                                                                       output = output + "\n" + sLine;
                                                                       if (sLine == e.Result.Replace(" ", string.Empty))
                                                                       {
-                                                                          var prompt3 = new InputPrompt();
-                                                                          prompt3.Completed += InputNameCompleted;
-                                                                          prompt3.Title = "Name already taken";
-                                                                          prompt3.Message =
+                                                                          var takenPrompt = new InputPrompt();
+                                                                          takenPrompt.Completed += InputNameCompleted;
+                                                                          takenPrompt.Title = "Name already taken";
+                                                                          takenPrompt.Message =
                                                                               "sorry, the name already taken. Please try other name. (more than 6 characters)";
-                                                                          prompt3.IsAppBarVisible = false;
-                                                                          prompt3.Show();
+                                                                          takenPrompt.IsAppBarVisible = false;
+                                                                          takenPrompt.Show();
                                                                           return;
                                                                       }
                                                                   }
@@ -761,9 +761,9 @@ namespace Draw2Me
 
         private void PreviewStart()
         {
-            var button1 = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
-            button1.IconUri = new Uri("/icons/appbar.stop.rest.png", UriKind.Relative);
-            button1.Text = "Stop";
+            var recordButton = (ApplicationBarIconButton)ApplicationBar.Buttons[0];
+            recordButton.IconUri = new Uri("/icons/appbar.stop.rest.png", UriKind.Relative);
+            recordButton.Text = "Stop";
             var source = new BitmapImage(new Uri(simpleRecordedTouchPoint.backgroundImage, UriKind.Relative));
             backImage.Source = source;
             BackVisible.Begin();
