@@ -399,25 +399,25 @@ namespace Draw2Me
             progressBar.IsIndeterminate = false;
             if (iso.Contains("History"))
             {
-                var simpleTPList = (List<HistoryItem>)iso["History"];
+                var historyItems = (List<HistoryItem>)iso["History"];
                 if (ListSimpleRecordedTouchPoints.Count >= 8)
                 {
                     ListSimpleRecordedTouchPoints.RemoveAt(0);
-                    simpleTPList.RemoveAt(0);
-                    simpleTPList.ForEach(item => item.HistoryNum--);
+                    historyItems.RemoveAt(0);
+                    historyItems.ForEach(item => item.HistoryNum--);
                 }
                 ListSimpleRecordedTouchPoints.Add(srtp);
-                simpleTPList.Add(new HistoryItem(DateTime.Now.ToLongDateString(), DateTime.Now.ToLongTimeString(),
-                                                 "/Background.png", simpleTPList.Count));
-                iso["History"] = simpleTPList;
+                historyItems.Add(new HistoryItem(DateTime.Now.ToLongDateString(), DateTime.Now.ToLongTimeString(),
+                                                 "/Background.png", historyItems.Count));
+                iso["History"] = historyItems;
             }
             else
             {
-                var simpleTPList = new List<HistoryItem>();
+                var historyItems = new List<HistoryItem>();
                 ListSimpleRecordedTouchPoints.Add(srtp);
-                simpleTPList.Add(new HistoryItem(DateTime.Now.ToLongDateString(), DateTime.Now.ToLongTimeString(),
+                historyItems.Add(new HistoryItem(DateTime.Now.ToLongDateString(), DateTime.Now.ToLongTimeString(),
                                                  "/Background.png", 0));
-                iso["History"] = simpleTPList;
+                iso["History"] = historyItems;
             }
             saveHistoryWorker.RunWorkerAsync();
         }
@@ -708,14 +708,14 @@ namespace Draw2Me
                         serializer.Serialize(simpleRecordedTouchPoint, stream);
                         Helper.UploadBlobFromFile(stream, Helper.Username + "-" + e.Result.Replace(" ", string.Empty) + ".bin");
                         Clipboard.SetText(Helper.Username + "-" + e.Result.Replace(" ", string.Empty));
-                        var simpleTPList = (List<HistoryItem>)iso["History"];
-                        foreach (var sTP in simpleTPList)
+                        var historyItems = (List<HistoryItem>)iso["History"];
+                        foreach (var historyItem in historyItems)
                         {
-                            if (sTP.HistoryNum == simpleTPList.Count - 1)
+                            if (historyItem.HistoryNum == historyItems.Count - 1)
                             {
-                                sTP.Image = "/saved.png";
-                                sTP.Description = sTP.Description + " " + sTP.Title;
-                                sTP.Title = e.Result;
+                                historyItem.Image = "/saved.png";
+                                historyItem.Description = historyItem.Description + " " + historyItem.Title;
+                                historyItem.Title = e.Result;
                             }
                         }
                         new MessagePrompt
