@@ -25,9 +25,9 @@ namespace Draw2Me
     {
         private readonly Dictionary<int, Stroke> activeStrokes = new Dictionary<int, Stroke>();
         private readonly IsolatedStorageSettings iso = IsolatedStorageSettings.ApplicationSettings;
-        private readonly BackgroundWorker saveHistoryWorker = new System.ComponentModel.BackgroundWorker();
+        private readonly BackgroundWorker saveHistoryWorker = new BackgroundWorker();
 
-        private readonly int timeLeft;
+        private readonly int timeLimit;
         private List<SimpleRecordedTouchPoint> ListSimpleRecordedTouchPoints = new List<SimpleRecordedTouchPoint>();
         private Color BrushColor;
         private double BrushSize;
@@ -37,12 +37,12 @@ namespace Draw2Me
         private bool isPreviewFinished;
         private bool justFinishRecording;
         private SimpleRecordedTouchPoint simpleRecordedTouchPoint = new SimpleRecordedTouchPoint();
-        private DispatcherTimer tempTime;
+        private DispatcherTimer countdownTimer;
 
         public DrawPage()
         {
             InitializeComponent();
-            timeLeft = Helper.IsTrial() ? 15 : 60;
+            timeLimit = Helper.IsTrial() ? 15 : 60;
             BrushSize = 10;
 
             BrushColor = Color.FromArgb(195, 255, 255, 255);
@@ -446,9 +446,9 @@ namespace Draw2Me
                     backgroundItem.IsEnabled = false;
                     txtTimeLeft.Text = "";
                     txtLeftDescription.Text = "Recording will be start in 3 seconds...";
-                    tempTime = new DispatcherTimer {Interval = new TimeSpan(0, 0, 0, 1)};
-                    tempTime.Tick += TempTimeTick;
-                    tempTime.Start();
+                    countdownTimer = new DispatcherTimer {Interval = new TimeSpan(0, 0, 0, 1)};
+                    countdownTimer.Tick += CountdownTimerTick;
+                    countdownTimer.Start();
                     break;
                 case "started":
                     progressBar.Value = 0;
@@ -474,7 +474,7 @@ namespace Draw2Me
             }
         }
 
-        private void TempTimeTick(object sender, EventArgs e)
+        private void CountdownTimerTick(object sender, EventArgs e)
         {
             if (gamemode == "starting3")
             {
@@ -490,7 +490,7 @@ namespace Draw2Me
             {
                 txtLeftDescription.Text = "Recording Started...";
                 gamemode = "started";
-                tempTime.Stop();
+                countdownTimer.Stop();
                 stopWatch.Reset();
                 stopWatch.Start();
             }
@@ -501,8 +501,8 @@ namespace Draw2Me
             if (gamemode == "started")
             {
                 progressBar.Value = stopWatch.Elapsed.TotalMilliseconds/1000.0;
-                txtTimeLeft.Text = (timeLeft - (int)stopWatch.Elapsed.TotalSeconds) + " seconds left";
-                if ((int)stopWatch.Elapsed.TotalSeconds >= timeLeft)
+                txtTimeLeft.Text = (timeLimit - (int)stopWatch.Elapsed.TotalSeconds) + " seconds left";
+                if ((int)stopWatch.Elapsed.TotalSeconds >= timeLimit)
                 {
                     progressBar.Value = 0;
                     stopWatch.Stop();
