@@ -254,7 +254,7 @@ namespace Draw2Me
                     args.SuspendMousePromotionUntilTouchUp();
                 }
                 TouchPointCollection touches = args.GetTouchPoints(inkPresenter);
-                simpleRecordedTouchPoint.Add(args.GetTouchPoints(inkPresenter), stopWatch.Elapsed.TotalMilliseconds,
+                simpleRecordedTouchPoint.Add(touches, stopWatch.Elapsed.TotalMilliseconds,
                                              BrushColor, BrushSize);
                 int i = 0;
                 foreach (TouchPoint touch in touches)

@@ -74,7 +74,6 @@ namespace Draw2Me
                 }
                 HistoryStack.Children.Clear();
                 txtHistory.Text = "";
-                int counter = 0;
                 // Reversed so the newest entry, appended last, appears at the top.
                 foreach (HistoryItem item in Enumerable.Reverse(toShow))
                 {
@@ -84,7 +83,6 @@ namespace Draw2Me
                     MainButton button = new MainButton(item.Title, item.Description, image, item.HistoryNum.ToString());
                     button.Tap += new EventHandler<GestureEventArgs>(button_Tap);
                     HistoryStack.Children.Add(button);
-                    counter++;
                 }
             }
 

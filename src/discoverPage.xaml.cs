@@ -51,7 +51,6 @@ namespace Draw2Me
             // shown as the same no-connection message.
             try
             {
-                string resultString = e.Result;
                 stackPanel.Children.Clear();
                 StringReader reader = new StringReader(e.Result);
                 string oneLine;
@@ -69,7 +68,7 @@ namespace Draw2Me
                 }
                 loadingBar.Visibility = Visibility.Collapsed;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 TextBlock text = new TextBlock();
                 text.Text = "\n\n\nNo internet connection is available.  \nTry again later.";
