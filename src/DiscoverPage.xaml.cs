@@ -59,9 +59,9 @@ namespace Draw2Me
                     // Each line must have at least four fields separated by ",,": title,
                     // description, image file name, draw name; e.g. "Cat,,A cat,,cat.png,,cat01".
                     // A shorter line throws and replaces the whole list with the error text.
-                    string[] titleAndDescription = oneLine.Split(new[] { ",," }, StringSplitOptions.None);
-                    BitmapImage image = new BitmapImage(new Uri("http://storage.example/d2mfeature/" + titleAndDescription[2]));
-                    MainButton button = new MainButton(titleAndDescription[0], titleAndDescription[1], image, titleAndDescription[3]);
+                    string[] fields = oneLine.Split(new[] { ",," }, StringSplitOptions.None);
+                    BitmapImage image = new BitmapImage(new Uri("http://storage.example/d2mfeature/" + fields[2]));
+                    MainButton button = new MainButton(fields[0], fields[1], image, fields[3]);
                     button.Tap += new EventHandler<GestureEventArgs>(mainButton_Tap);
                     stackPanel.Children.Add(button);
 
