@@ -12,12 +12,12 @@ namespace Draw2Me
     public class HistoryItem
     {
         public HistoryItem() { }
-        public HistoryItem(string titl, string desc, string img, int num) 
+        public HistoryItem(string title, string description, string image, int historyNum)
         {
-            this.Title = titl;
-            this.Description = desc;
-            this.Image = img;
-            this.HistoryNum = num;
+            this.Title = title;
+            this.Description = description;
+            this.Image = image;
+            this.HistoryNum = historyNum;
         }
         public string Title { get; set;}
         public string Description { get; set; }

@@ -125,9 +125,9 @@ namespace Draw2Me
             }
         }
         #region cloud blob account
-        public void isBlobContainFile(string inpuValue)
+        public void isBlobContainFile(string drawName)
         {
-            Helper.RetrieveFileValue = inpuValue;
+            Helper.RetrieveFileValue = drawName;
             CloudBlobClient blobClient = new CloudBlobClient("http://storage.example/d2m", new StorageCredentialsAccountAndKey("YOUR_ACCOUNT_NAME", "YOUR_ACCOUNT_KEY"));
             // Lists every blob in the container, with no prefix filter, and then searches the
             // result on the client.
