@@ -181,12 +181,12 @@ public class JobTests : PhoneTest
         string output = Run(Record + """
             tap ApplicationBar.Buttons[3]
             ok velvavan
-            wait 500
+            wait 1500
             ok sketcher
-            wait 500
+            wait 1500
             ok cat
             ok my cat
-            wait 500
+            wait 1500
             ok
             back
             show HistoryStack.Children[0].Title
@@ -202,7 +202,7 @@ public class JobTests : PhoneTest
         Directory.Move(d2m, d2m + "-away");
         try
         {
-            output = Run(Record + "tap ApplicationBar.Buttons[3]\nok my dog\nwait 500\nok\nshow canDraw");
+            output = Run(Record + "tap ApplicationBar.Buttons[3]\nok my dog\nwait 1500\nok\nshow canDraw");
         }
         finally
         {
@@ -235,7 +235,7 @@ public class JobTests : PhoneTest
     {
         string output = Run("""
             tap btnDiscover
-            wait 500
+            wait 1500
             show stackPanel.Children[1].Title
             tap stackPanel.Children[0]
             wait 2000
@@ -253,7 +253,7 @@ public class JobTests : PhoneTest
         File.WriteAllText(featured, "Sunrise,,Morning\n");
         try
         {
-            string output = Run("tap btnDiscover\nwait 500\nshow stackPanel.Children[0].Text");
+            string output = Run("tap btnDiscover\nwait 1500\nshow stackPanel.Children[0].Text");
             Assert.Contains("No internet connection is available.", output);
         }
         finally
